@@ -14,7 +14,7 @@ passed=0 failed=0
 run() {
   (cd "$1/home" && HOME=$1/home timeout 90 xvfb-run -a bash -c '
     mono "$0" 2>"$1/stderr" & pid=$!
-    # Mono sets the title so that xdotool does not match its ü; .* stands in for it.
+    # Mono puts the UTF-8 title into WM_NAME, which xdotool reads as Latin-1: .* stands in for ü.
     shown=missing
     timeout 30 xdotool search --sync --name "^Installation Webverkn.*pfung MAX\.NET$" >/dev/null &&
       xdotool key Return && shown=shown
