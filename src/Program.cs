@@ -23,7 +23,7 @@ namespace MaxNetLink
              uint uTimeout,
              IntPtr lpdwResult);
 
-        [System.Runtime.InteropServices.DllImport("Shell32.dll")]
+        [DllImport("Shell32.dll")]
         private static extern int SHChangeNotify(int eventId, int flags, IntPtr item1, IntPtr item2);
 
         enum ProgState
@@ -147,7 +147,7 @@ namespace MaxNetLink
                 }
 
             }
-            catch (System.Exception exc)
+            catch (Exception exc)
             {
                 // The message is picked by step, with the failing step's path as detail. Steps
                 // without {0} in their text ignore errInfo.
