@@ -68,7 +68,7 @@ namespace MaxNetLink
 
             try
             {
-                string resIdent = "MaxNetLink" + "." + "Properties" + ".";
+                string resIdent = "MaxNetLink.Properties.";
 
                 // Die Kommandozeile holen...
                 cmdLineArgs = Environment.GetCommandLineArgs();
@@ -90,7 +90,7 @@ namespace MaxNetLink
 
                         progState = ProgState.PICDIR_READ;      // Hier wird das Verzeichnis für Bilder ermittelt...
                         // The icon file is always MAX.NET.ico. A rerun overwrites it.
-                        strIcoName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "MAX.NET" + ".ico");
+                        strIcoName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "MAX.NET.ico");
 
                         progState = ProgState.ICON_WRITE;      // Hier wird das Icon geschrieben...
 
