@@ -62,7 +62,7 @@ namespace MaxNetLink
             ProgState progState = ProgState.FIRST_ONE;
 
             string strIcoName = string.Empty;
-            string pwdFile = string.Empty;
+            string strUrlName = string.Empty;
 
             string[] cmdLineArgs = null;
 
@@ -102,13 +102,13 @@ namespace MaxNetLink
                     progState = ProgState.URL_WRITE;      // Hier wird der Desktop-URL-Shortcut geschrieben...
 
 
-                    pwdFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), maxnetUrlName);
+                    strUrlName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), maxnetUrlName);
 
                     try
                     {
                         // A failed delete is ignored, because StreamWriter below overwrites an
                         // existing file anyway.
-                        File.Delete(pwdFile);
+                        File.Delete(strUrlName);
                     }
                     catch (Exception exc)
                     {
@@ -118,7 +118,7 @@ namespace MaxNetLink
                         }
                     }
 
-                    using (StreamWriter writer = new StreamWriter(pwdFile))
+                    using (StreamWriter writer = new StreamWriter(strUrlName))
                     {
                         writer.WriteLine("[InternetShortcut]");
                         writer.WriteLine("URL=" + maxnetUrl);
@@ -170,7 +170,7 @@ namespace MaxNetLink
                         break;
                     case ProgState.URL_WRITE:
                         {
-                            errInfo = pwdFile;
+                            errInfo = strUrlName;
                         }
                         break;
                 }
